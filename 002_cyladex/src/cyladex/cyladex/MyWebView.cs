@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace cyladex
+{
+    public class MyWebView : WebView
+    {
+        public MyWebView()
+        {
+
+        }
+    }
+}
