@@ -3,7 +3,7 @@ using Xamarin.Essentials;
 
 namespace cyladex
 {
-	public class App : Xamarin.Forms.Application
+	public partial class App : Xamarin.Forms.Application
 	{
 		public App(string Url)
 		{
@@ -14,7 +14,7 @@ namespace cyladex
         
     }
 
-    public class WebPage : ContentPage
+    public partial class WebPage : ContentPage
     {
         //the page html shell
         readonly WebView browser = new WebView();

@@ -13,6 +13,8 @@ using Android.Widget;
 using Plugin.StoreReview;
 using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(cyladex.Android.cbWebViewRenderer))]
+
 // web view js interface
 
 namespace cyladex.Android
@@ -200,7 +202,7 @@ namespace cyladex.Android
                         combinedIntent.PutExtra(Intent.ExtraInitialIntents, new Intent[] { cameraIntent });
 
                         // Start the combined intent
-                        mainActivity.StartActivity(combinedIntent, filechooser_resultcode);
+                        mainActivity.StartActivityForResult(combinedIntent, filechooser_resultcode);
 
                         return true;
                     }

@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace cyladex
 {
-    public class App : Application
+    public partial class App : Application
     {
         public App()
         {
