@@ -16,7 +16,7 @@ namespace Android
         public static Func<string, bool> Answer = permission => false;
         public static Webkit.WebView WebView { get; internal set; }
         internal static readonly XNamespace A = "http://schemas.android.com/apk/res/android";
-        internal static XElement AppManifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        internal static readonly XElement AppManifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
     }
 
     public static class Manifest
