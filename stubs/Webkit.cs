@@ -69,7 +69,7 @@ namespace Android.Webkit
         }
 
         public void AskLocation(string origin) => chromeClient.OnGeolocationPermissionsShowPrompt(origin, new Callback());
-        public void AskMedia(string[] resources) => chromeClient.OnPermissionRequest(new PermissionRequest(resources));
+        public void AskMedia(string[] resources) => chromeClient.OnPermissionRequest(new PermissionRequest(Net.Uri.Parse(history[index]), resources));
         public bool ShowFileChooser() => chromeClient.OnShowFileChooser(this, new Callback(), null);
 
         class Request : Java.Lang.Object, IWebResourceRequest
@@ -117,9 +117,11 @@ namespace Android.Webkit
     public class PermissionRequest : Java.Lang.Object
     {
         readonly string[] resources;
-        internal PermissionRequest(string[] resources) { this.resources = resources; }
+        internal PermissionRequest(Net.Uri origin, string[] resources) { Origin = origin; this.resources = resources; }
+        public Net.Uri Origin { get; }
         public string[] GetResources() => resources;
         public void Grant(string[] resources) => Device.Show("page granted: " + string.Join(" ", resources));
+        public void Deny() => Device.Show("page denied: " + string.Join(" ", resources));
     }
 
     public class WebViewClient : Java.Lang.Object

@@ -99,11 +99,14 @@ public class JobTests
     }
 
     [Fact]
-    public void Media_requests_are_granted()
+    public void Media_requests_are_granted_to_the_portal_only()
     {
         Launch();
         Device.WebView.AskMedia(new[] { "VIDEO_CAPTURE", "AUDIO_CAPTURE" });
         Assert.Equal("page granted: VIDEO_CAPTURE AUDIO_CAPTURE", shown[^1]);
+        Device.WebView.FollowLink("https://other.example/");
+        Device.WebView.AskMedia(new[] { "VIDEO_CAPTURE" });
+        Assert.Equal("page denied: VIDEO_CAPTURE", shown[^1]);
     }
 
     [Fact]
@@ -140,9 +143,10 @@ public class JobTests
     public void SaveFile_writes_to_downloads_under_a_free_name()
     {
         Launch();
+        Js("saveFile", SaveMessage.Replace("a.txt", "../b.txt"));
         Js("saveFile", SaveMessage);
         Js("saveFile", SaveMessage);
-        Assert.Equal(new[] { "a(1).txt", "a.txt" }, Downloads());
+        Assert.Equal(new[] { "a(1).txt", "a.txt", "b.txt" }, Downloads());
         Assert.Equal("hi", File.ReadAllText(Path.Combine(Device.Root, "sdcard", "Download", "a.txt")));
         Assert.Contains(shown, line => line.StartsWith("download: a.txt "));
         Assert.Equal("toast: a.txt download complete", shown[^1]);

@@ -132,7 +132,16 @@ namespace cyladex.Android
 
             public override void OnPermissionRequest(PermissionRequest request)
             {
-                request.Grant(request.GetResources());
+                // Only the portal the app shows gets camera or microphone
+                var savedUrl = Preferences.Get("AppUrlString", null);
+                if (savedUrl != null && request.Origin.Host == global::Android.Net.Uri.Parse(savedUrl).Host)
+                {
+                    request.Grant(request.GetResources());
+                }
+                else
+                {
+                    request.Deny();
+                }
             }
 
             public override bool OnShowFileChooser(global::Android.Webkit.WebView webView, IValueCallback filePathCallback, WebChromeClient.FileChooserParams fileChooserParams)
@@ -300,7 +309,7 @@ namespace cyladex.Android
                         try
                         {
                             var downloadsPath = System.IO.Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, global::Android.OS.Environment.DirectoryDownloads);
-                            var file = GetNextFileName(System.IO.Path.Combine(downloadsPath, m.name));
+                            var file = GetNextFileName(System.IO.Path.Combine(downloadsPath, System.IO.Path.GetFileName(m.name)));
                             byte[] bytes = Array.ConvertAll(m.dataArray, x => (byte)x);
                             System.IO.File.WriteAllBytes(file, bytes);
                             //Add to downloads
