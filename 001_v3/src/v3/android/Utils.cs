@@ -9,8 +9,7 @@ namespace cyladex.Android
         public static async Task<PermissionStatus> CheckPermissions(Permission permission, string name)
         {
             var status = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);
-            var temporaryAlwaysDenied = false;
-            if (temporaryAlwaysDenied || status != PermissionStatus.Granted)
+            if (status != PermissionStatus.Granted)
             {
                 var results = await CrossPermissions.Current.RequestPermissionsAsync(permission);
                 if (!results.ContainsKey(permission))

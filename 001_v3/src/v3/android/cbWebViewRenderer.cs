@@ -64,7 +64,7 @@ namespace cyladex.Android
             public override bool ShouldOverrideUrlLoading(global::Android.Webkit.WebView view, IWebResourceRequest request)
             {
                 // Check if the URL contains "app.portal-two.example"
-                if (request.Url.Host.ToString().Contains("app.portal-two.example"))
+                if (request.Url.Host.Contains("app.portal-two.example"))
                 {
                     // Get the stored preference value
                     var savedUrl = Preferences.Get("AppUrlString", null);
