@@ -45,7 +45,7 @@ namespace Android.OS
 
     public interface IParcelable { }
 
-    public enum BuildVersionCodes { }
+    public enum BuildVersionCodes { Tiramisu = 33 }
 
     public static class Build
     {

@@ -149,7 +149,7 @@ namespace cyladex.Android
                 MainActivity mainActivity = webView.Context as MainActivity;
                 MainActivity.UploadMessage = filePathCallback;
 
-                bool isAndroid13OrHigher = (int)global::Android.OS.Build.VERSION.SdkInt >= 33;
+                bool isAndroid13OrHigher = global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu;
 
                 bool hasCameraPermission = ContextCompat.CheckSelfPermission(mainActivity, global::Android.Manifest.Permission.Camera) == Permission.Granted;
                 bool hasMediaPermission = isAndroid13OrHigher ? ContextCompat.CheckSelfPermission(mainActivity, Manifest.Permission.ReadMediaImages) == Permission.Granted : ContextCompat.CheckSelfPermission(mainActivity, global::Android.Manifest.Permission.WriteExternalStorage) == Permission.Granted;
@@ -288,7 +288,7 @@ namespace cyladex.Android
             public void saveFile(string message)
             {
                 MainActivity mainActivity = context as MainActivity;
-                if ((int)global::Android.OS.Build.VERSION.SdkInt < 33) //For Android 12 or lower
+                if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.Tiramisu) //For Android 12 or lower
                 {
                     if (ContextCompat.CheckSelfPermission(mainActivity, Manifest.Permission.WriteExternalStorage) != Permission.Granted) // check downloading permission
                     {
@@ -390,7 +390,7 @@ namespace cyladex.Android
             public int isCameraPermissionDenied()
             {
                 MainActivity mainActivity = context as MainActivity;
-                bool isAndroid13OrHigher = (int)global::Android.OS.Build.VERSION.SdkInt >= 33;
+                bool isAndroid13OrHigher = global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu;
 
                 bool shouldShowCameraPermissionRationale = ActivityCompat.ShouldShowRequestPermissionRationale(mainActivity, global::Android.Manifest.Permission.Camera);
                 bool shouldShowWritePermissionRationale = isAndroid13OrHigher ? ActivityCompat.ShouldShowRequestPermissionRationale(mainActivity, global::Android.Manifest.Permission.ReadMediaImages) : ActivityCompat.ShouldShowRequestPermissionRationale(mainActivity, global::Android.Manifest.Permission.WriteExternalStorage);
