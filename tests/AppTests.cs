@@ -11,7 +11,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test launches the app on a fresh device as Android does, and reads what Android shows.
-public class JobTests
+public class AppTests
 {
     const string PortalOne = "https://app.portal-one.example/__/?version=3.1&env=app&os=android";
     const string PortalTwo = "https://app.portal-two.example/__/?version=3.1&env=app&os=android";
